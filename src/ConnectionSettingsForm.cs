@@ -187,6 +187,7 @@ namespace Launcher
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Settings Form";
 			this.Load += new System.EventHandler(this.ConnectionSettingsForm_Load);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.SettingsForm_Closing);
 			this.ResumeLayout(false);
 
 		}

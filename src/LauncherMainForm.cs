@@ -406,6 +406,9 @@ namespace Launcher
 
 		private void LoadMods()
 		{
+			// Built afresh on each LoadLauncher.
+			m_modList.Clear();
+
 			// Load up official mods first....
 			LoadOfficialMods();
 
@@ -536,8 +539,7 @@ namespace Launcher
 			}
 
 			ActionManager.ModsPresent = m_modList.Count > 0;
-			// This subscribes again on every LoadLauncher, so after an update one trigger can open
-			// the menu more than once.
+			// ActionManager.Init dropped the previous subscriber, so one trigger opens the menu once.
 			ActionManager.ModTrigger += new ActionManager.ModTriggerEvent(this.TriggerModListMenu);
 
 			// Menu items follow m_modList order, so item index minus 2 is the list index.
@@ -553,10 +555,10 @@ namespace Launcher
 			SkinManager.Reskin(ref root);
 
 			// One ambient track is picked at random; an empty list means no audio and no Ending
-			// handler.
+			// handler. After a reload the playing track goes on, and the next comes from the new list.
 			m_ambientAudioFiles = SkinManager.GetAudioConfiguration(this.Name, this.GetType().ToString(), "ambient");
 
-			if (m_ambientAudioFiles.Count > 0)
+			if (m_ambientAudioFiles.Count > 0 && m_ambientAudio == null)
 			{
 				AudioConfig audioConfig = (AudioConfig)m_ambientAudioFiles[m_audioRand.Next(m_ambientAudioFiles.Count)];
 				m_ambientAudio = new Microsoft.DirectX.AudioVideoPlayback.Audio(audioConfig.file, false);
