@@ -18,8 +18,10 @@ namespace Launcher.Tests
 	/// </summary>
 	static class Harness
 	{
-		public const string GameKey = @"Software\Dorbetor\Medieval II Total War";
 		public static string Folder = Application.StartupPath;
+		public static string GameKey = FirstString("LoadLocalisation");
+		public static string Game = (string)new CoreLib.XmlDoc(Path.Combine(Folder, "Config/config.xml"))
+			.GetNode("config/actions/action[@type='game']", 0).Attribute("file", "");
 		public static ArrayList Boxes = new ArrayList();
 		static Action<Form> s_answer;
 		static ContextMenu s_menu;
@@ -29,6 +31,22 @@ namespace Launcher.Tests
 		static Harness()
 		{
 			Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+		}
+
+		/// <summary>
+		/// The first string that a method of the form loads: for LoadLocalisation, the game's registry key.
+		/// </summary>
+		static string FirstString(string method)
+		{
+			MethodInfo info = typeof(LauncherMainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+			byte[] il = info.GetMethodBody().GetILAsByteArray();
+			int i = 0;
+			while (il[i] != 0x72)
+			{
+				// Only nop and call come before it.
+				i += il[i] == 0x28 ? 5 : 1;
+			}
+			return info.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
 		}
 
 		public static LauncherMainForm Start(params string[] args)

@@ -128,8 +128,8 @@ namespace Launcher.Tests
 		public void ModsFromTheRegistryFillTheModMenu()
 		{
 			Harness.ClearRegistry();
-			Harness.AddMod("Official", "a", "Mod A", "medieval2.exe");
-			Harness.AddMod("Unofficial", "b", "Mod B", "medieval2.exe");
+			Harness.AddMod("Official", "a", "Mod A", Harness.Game);
+			Harness.AddMod("Unofficial", "b", "Mod B", Harness.Game);
 			try
 			{
 				Harness.With(form => Assert.Equal(new string[] { "Original game", "-", "Mod A", "Mod B" },
@@ -153,11 +153,11 @@ namespace Launcher.Tests
 				Harness.GameLog(1);
 				((Button)Harness.Find(form, "button4")).PerformClick();
 			}, "-a", "b c");
-			Assert.Equal(new string[] { "medieval2.exe\t" + Harness.Folder + "\t-a\tb c", "medieval2.exe\t" + Harness.Folder + "\t--editor" }, Harness.GameLog(2));
+			Assert.Equal(new string[] { Harness.Game + "\t" + Harness.Folder + "\t-a\tb c", Harness.Game + "\t" + Harness.Folder + "\t--editor" }, Harness.GameLog(2));
 
 			File.Delete(log);
 			Harness.AddMod("Official", "a", "Mod A", "moda.exe");
-			File.Copy(Path.Combine(Harness.Folder, "medieval2.exe"), Path.Combine(Harness.Folder, "moda.exe"), true);
+			File.Copy(Path.Combine(Harness.Folder, Harness.Game), Path.Combine(Harness.Folder, "moda.exe"), true);
 			try
 			{
 				Harness.With(form =>
@@ -169,7 +169,7 @@ namespace Launcher.Tests
 					Harness.OnMenu(menu, opened => opened.MenuItems[0].PerformClick());
 					((Button)Harness.Find(form, "button1")).PerformClick();
 				}, "-a");
-				Assert.Equal(new string[] { "moda.exe\t" + Harness.Folder + "\t-a\tmods/a\ta.cfg", "medieval2.exe\t" + Harness.Folder + "\t-a" }, Harness.GameLog(2));
+				Assert.Equal(new string[] { "moda.exe\t" + Harness.Folder + "\t-a\tmods/a\ta.cfg", Harness.Game + "\t" + Harness.Folder + "\t-a" }, Harness.GameLog(2));
 			}
 			finally
 			{
@@ -247,7 +247,7 @@ namespace Launcher.Tests
 			Harness.Restore("News/news.xml");
 			Harness.Restore("Update/version.xml");
 			Harness.ClearRegistry();
-			Harness.AddMod("Official", "a", "Mod A", "medieval2.exe");
+			Harness.AddMod("Official", "a", "Mod A", Harness.Game);
 			Harness.Boxes.Clear();
 			Process server = null;
 			try

@@ -103,7 +103,7 @@ namespace Launcher.Tests
 			Harness.ClearRegistry();
 			for (int i = 0; i < 25; i++)
 			{
-				Harness.AddMod("Unofficial", "mod" + i, "Mod " + i, "medieval2.exe");
+				Harness.AddMod("Unofficial", "mod" + i, "Mod " + i, Harness.Game);
 			}
 			try
 			{
