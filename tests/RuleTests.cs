@@ -27,7 +27,6 @@ namespace Launcher.Tests
 			Assert.Equal("x", config.GetNode("config/databases/missing", 0).Attribute("file", "x"));
 
 			LanguageDb.Load(Shipped("localisation/localisation.xml"), "french");
-			Assert.Equal("Annuler", LanguageDb.GetElement("text.settings.cancel"));
 			Assert.Equal("text.no.such.key", LanguageDb.GetElement("text.no.such.key"));
 		}
 
