@@ -381,8 +381,8 @@ namespace Launcher
 					// The registry value replaces the "english" default from the constructor; with
 					// no key or no value, the previous language stays.
 					m_language = (string)gsk.GetValue("Language");
-					gsk.Close();
 				}
+				gsk.Close();
 			}
 
 			// Load localisation DB
@@ -462,7 +462,7 @@ namespace Launcher
 							modExe);
 
 						m_modList.Add(entry);
-
+						modKey.Close();
 					}
 				}
 
@@ -479,6 +479,7 @@ namespace Launcher
 			{
 				// Enumerate subkeys...
 				string[] modKeys = gsk.GetSubKeyNames();
+				int officialCount = m_modList.Count;
 
 				foreach (string modKeyName in modKeys)
 				{
@@ -486,9 +487,10 @@ namespace Launcher
 
 					if (modKey != null)
 					{
-						// Break if we're over 20 unofficial mods
-						if (m_modList.Count > 20)
+						// Break once 20 unofficial mods are in; the official ones before them don't count
+						if (m_modList.Count - officialCount >= 20)
 						{
+							modKey.Close();
 							break;
 						}
 						
@@ -517,7 +519,7 @@ namespace Launcher
 							modExe);
 
 						m_modList.Add(entry);
-
+						modKey.Close();
 					}
 				}
 
@@ -610,6 +612,7 @@ namespace Launcher
 		{
 			ConnectionSettingsForm settingsForm = new ConnectionSettingsForm();
 			settingsForm.ShowDialog();
+			settingsForm.Dispose();
 		}
 
 		private void LauncherMainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -48,7 +48,8 @@ namespace Launcher
 
 		public void AddSource(string language, string url, string defaultUrl)
 		{
-			m_sources.Add(language, new NewsSource(url, defaultUrl));
+			// A language that appears again replaces its earlier source.
+			m_sources[language] = new NewsSource(url, defaultUrl);
 		}
 
 		public bool HasSource(string language, bool useDefault)

@@ -102,11 +102,12 @@ namespace Launcher.Tests
 			Harness.ClearRegistry();
 			for (int i = 0; i < 25; i++)
 			{
-				Harness.AddMod("Unofficial", "mod" + i, "Mod " + i, Harness.Game);
+				Harness.AddMod(i < 2 ? "Official" : "Unofficial", "mod" + i, "Mod " + i, Harness.Game);
 			}
 			try
 			{
-				Harness.With(form => Assert.Equal(21, Harness.Field<System.Collections.ArrayList>(form, "m_modList").Count));
+				// Two official mods, then twenty of the twenty-three unofficial ones.
+				Harness.With(form => Assert.Equal(22, Harness.Field<System.Collections.ArrayList>(form, "m_modList").Count));
 			}
 			finally
 			{
