@@ -215,15 +215,13 @@ namespace Launcher
 
 		private void ApplySkins ()
 		{
-			// The parent of the first child is the form itself. The form needs at least one
-			// control here, or indexing Controls[0] throws. The form is reskinned first, then each
-			// child with its whole subtree.
-			Control ctrl = this.Controls[0].Parent;
+			// The form is reskinned first, then each child with its whole subtree.
+			Control ctrl = this;
 			SkinManager.Reskin (ref ctrl);
 
 			for (int i = 0; i < this.Controls.Count; i++) {
-				object obj = this.Controls[i];
-				ApplySkin (ref obj);
+				object control = this.Controls[i];
+				ApplySkin (ref control);
 			}
 		}
 
@@ -237,8 +235,8 @@ namespace Launcher
 			SkinManager.Reskin (ref ctrl);
 
 			for (int i = 0; i < ctrl.Controls.Count; i++) {
-				object obj2 = ctrl.Controls[i];
-				ApplySkin (ref obj2);
+				object subControl = ctrl.Controls[i];
+				ApplySkin (ref subControl);
 			}
 		}
 
